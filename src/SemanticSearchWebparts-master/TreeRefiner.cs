@@ -6,20 +6,17 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.Office.Server.Search.WebControls;
 
 using Microsoft.SharePoint.Taxonomy;
-using Microsoft.SharePoint.Navigation;
 
 
 using Microsoft.Office.Server.Search.Administration;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.Office.Server.Search.Administration.Query;
 
-using Microsoft.Office.Server.Search.Query;
 
 
 namespace SemanticSearch.TreeRefiner

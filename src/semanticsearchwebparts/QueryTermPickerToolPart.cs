@@ -8,7 +8,6 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebPartPages.Communication;
 using Newtonsoft.Json;
 
 namespace SemanticSearchWebparts.QueryTermPicker
@@ -295,7 +294,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
 
             output.Write("<div class='treerefiner_configuration'>");
             output.Write("<span class='label'>" + licensekey_text + " </span><br />");
-            output.Write("<textarea cols='30' rows='4' name='" + _licensekey + "'  id='grasp_treerefiner_licensekey style='width: 100%'>" + SPEncode.HtmlEncode(webpart.Licensekey) + "</textarea>");
+            output.Write("<textarea cols='30' rows='4' name='" + _licensekey + "'  id='grasp_treerefiner_licensekey' style='width: 100%'>" + SPEncode.HtmlEncode(webpart.Licensekey) + "</textarea>");
             output.Write("</div>");
             output.Write("<div class='treerefiner_configuration'>");
             output.Write("<span>Information for your license request:<br>"+webpart.getLicenseTermsForSharePointSite()+"</span>");

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace SemanticSearchWebparts.Tests
+{
+    // Starts the stand-in SharePoint site from the tests' folder and reaches it as a browser does.
+    public class SiteHost : IDisposable
+    {
+        private Process process;
+        private string address;
+
+        public SiteHost()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            string folder = Path.GetDirectoryName(new Uri(typeof(SiteHost).Assembly.CodeBase).LocalPath);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "SharePointStandIn.exe") + "\" " + port);
+            start.UseShellExecute = false;
+            start.WorkingDirectory = folder;
+            start.RedirectStandardError = true;
+            this.process = Process.Start(start);
+            this.address = "http://127.0.0.1:" + port;
+
+            for (int tries = 0; ; tries++)
+            {
+                try
+                {
+                    this.Get("/_catalogs/wp/Forms/AllItems.aspx");
+                    return;
+                }
+                catch (WebException)
+                {
+                    if (this.process.HasExited)
+                    {
+                        throw new Exception("The site did not start: " + this.process.StandardError.ReadToEnd());
+                    }
+                    if (tries == 300)
+                    {
+                        throw;
+                    }
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public string Get(string path)
+        {
+            using (WebClient client = new WebClient())
+            {
+                client.Encoding = Encoding.UTF8;
+                return client.DownloadString(this.address + path);
+            }
+        }
+
+        // Posts the page's form back with its hidden fields and the given fields, as the browser does.
+        public string PostBack(string path, NameValueCollection fields)
+        {
+            NameValueCollection form = new NameValueCollection();
+            foreach (Match hidden in Regex.Matches(this.Get(path), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+            }
+            form.Add(fields);
+            using (WebClient client = new WebClient())
+            {
+                return Encoding.UTF8.GetString(client.UploadValues(this.address + path, form));
+            }
+        }
+
+        public void Dispose()
+        {
+            this.process.Kill();
+            this.process.WaitForExit();
+        }
+    }
+}
