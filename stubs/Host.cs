@@ -60,6 +60,17 @@ namespace SharePointStandIn
             return this.context.Request.HttpMethod;
         }
 
+        // The whole path names the page: the site has no path info.
+        public override string GetFilePath()
+        {
+            return this.context.Request.Url.AbsolutePath;
+        }
+
+        public override string GetPathInfo()
+        {
+            return "";
+        }
+
         public override string GetServerName()
         {
             return this.context.Request.Url.Host;

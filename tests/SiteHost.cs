@@ -65,15 +65,17 @@ namespace SemanticSearchWebparts.Tests
         // Posts the page's form back with its hidden fields and the given fields, as the browser does.
         public string PostBack(string path, NameValueCollection fields)
         {
+            string page = this.Get(path);
             NameValueCollection form = new NameValueCollection();
-            foreach (Match hidden in Regex.Matches(this.Get(path), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
             {
                 form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
             }
             form.Add(fields);
+            string action = WebUtility.HtmlDecode(Regex.Match(page, "<form method=\"post\" action=\"([^\"]*)\"").Groups[1].Value);
             using (WebClient client = new WebClient())
             {
-                return Encoding.UTF8.GetString(client.UploadValues(this.address + path, form));
+                return Encoding.UTF8.GetString(client.UploadValues(new Uri(new Uri(this.address + path), action), form));
             }
         }
 
