@@ -59,8 +59,8 @@ namespace SemanticSearchWebparts.Tests
             Assert.Contains("<div class=\"ms-ToolPaneError\">You must select a termset</div>", refused);
             Assert.Contains(">Materials</option>", refused);
 
-            this.site.PostBack("/default.aspx?edit=TreeRefiner", fields("ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPaneAction", "OK"));
-            string page = this.site.Get("/default.aspx");
+            string page = this.site.PostBack("/default.aspx?edit=TreeRefiner", fields("ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPaneAction", "Apply"));
+            Assert.DoesNotContain("ms-ToolPaneError", page);
             Assert.Matches("TermStore = \"" + STORE + "\"\\s+TermGroup = \"" + PRODUCTS + "\"\\s+TermSet = \"" + MATERIALS + "\"\\s+ResultSource = \"" + DOCUMENTS + "\"", page);
             Assert.Contains("FixedHeight = \"400\"", page);
         }
