@@ -1,6 +1,7 @@
 // Stand-in for SharePoint 2013 (Microsoft.SharePoint.Utilities), which these machines lack: only
 // the members that the web parts call.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -10,6 +11,8 @@ namespace Microsoft.SharePoint.Utilities
 {
     public static class SPUtility
     {
+        private static Dictionary<string, XElement> resourceFiles = new Dictionary<string, XElement>();
+
         // Looks "$Resources:key" up in the resource file that the solution deploys to Resources/;
         // the farm has one language, so the neutral file serves it. Anything else is returned as it is.
         public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
@@ -19,8 +22,13 @@ namespace Microsoft.SharePoint.Utilities
                 return source;
             }
             string key = source.Substring("$Resources:".Length);
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", defaultResourceFile + ".resx");
-            XElement value = XDocument.Load(file).Root.Elements("data")
+            XElement resources;
+            if (!resourceFiles.TryGetValue(defaultResourceFile, out resources))
+            {
+                resources = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", defaultResourceFile + ".resx")).Root;
+                resourceFiles[defaultResourceFile] = resources;
+            }
+            XElement value = resources.Elements("data")
                 .Where(data => (string)data.Attribute("name") == key)
                 .Select(data => data.Element("value"))
                 .FirstOrDefault();

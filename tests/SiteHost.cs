@@ -62,8 +62,8 @@ namespace SemanticSearchWebparts.Tests
             }
         }
 
-        // Posts the page's form back with its hidden fields and the given fields, as the browser does.
-        public string PostBack(string path, NameValueCollection fields)
+        // Posts the page's form back with its hidden fields and the given names and values, as the browser does.
+        public string PostBack(string path, params string[] namesAndValues)
         {
             string page = this.Get(path);
             NameValueCollection form = new NameValueCollection();
@@ -71,7 +71,10 @@ namespace SemanticSearchWebparts.Tests
             {
                 form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
             }
-            form.Add(fields);
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                form.Add(namesAndValues[i], namesAndValues[i + 1]);
+            }
             string action = WebUtility.HtmlDecode(Regex.Match(page, "<form method=\"post\" action=\"([^\"]*)\"").Groups[1].Value);
             using (WebClient client = new WebClient())
             {

@@ -1,4 +1,3 @@
-using System.Collections.Specialized;
 using Xunit;
 
 namespace SemanticSearchWebparts.Tests
@@ -19,16 +18,6 @@ namespace SemanticSearchWebparts.Tests
         public SiteTests(SiteHost site)
         {
             this.site = site;
-        }
-
-        private static NameValueCollection fields(params string[] namesAndValues)
-        {
-            NameValueCollection form = new NameValueCollection();
-            for (int i = 0; i < namesAndValues.Length; i += 2)
-            {
-                form.Add(namesAndValues[i], namesAndValues[i + 1]);
-            }
-            return form;
         }
 
         [Fact]
@@ -55,11 +44,11 @@ namespace SemanticSearchWebparts.Tests
             Assert.Contains(">Documents</option>", pane);
             Assert.Contains("your number of users: 3", pane);
 
-            string refused = this.site.PostBack("/default.aspx?edit=TreeRefiner", fields("ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", EMPTY, "ToolPaneAction", "Apply"));
+            string refused = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", EMPTY, "ToolPaneAction", "Apply");
             Assert.Contains("<div class=\"ms-ToolPaneError\">You must select a termset</div>", refused);
             Assert.Contains(">Materials</option>", refused);
 
-            string page = this.site.PostBack("/default.aspx?edit=TreeRefiner", fields("ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPaneAction", "Apply"));
+            string page = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPaneAction", "Apply");
             Assert.DoesNotContain("ms-ToolPaneError", page);
             Assert.Matches("TermStore = \"" + STORE + "\"\\s+TermGroup = \"" + PRODUCTS + "\"\\s+TermSet = \"" + MATERIALS + "\"\\s+ResultSource = \"" + DOCUMENTS + "\"", page);
             Assert.Contains("FixedHeight = \"400\"", page);
@@ -78,7 +67,7 @@ namespace SemanticSearchWebparts.Tests
         [Fact]
         public void QueryTermPickerSettingsApply()
         {
-            string applied = this.site.PostBack("/default.aspx?edit=QueryTermPicker", fields("ToolPart0_termStore", STORE, "ToolPart0_group", ORGANISATION, "ToolPart0_termSet", DEPARTMENTS, "ToolPart0_treeName", "Departments", "ToolPaneAction", "Apply"));
+            string applied = this.site.PostBack("/default.aspx?edit=QueryTermPicker", "ToolPart0_termStore", STORE, "ToolPart0_group", ORGANISATION, "ToolPart0_termSet", DEPARTMENTS, "ToolPart0_treeName", "Departments", "ToolPaneAction", "Apply");
 
             Assert.DoesNotContain("ms-ToolPaneError", applied);
             Assert.Contains("id='grasp_treerefiner_licensekey' style='width: 100%'", applied);
@@ -100,7 +89,7 @@ namespace SemanticSearchWebparts.Tests
         [Fact]
         public void QueryFacetsSettingsRefuseAKeyThatIsNoLicense()
         {
-            string refused = this.site.PostBack("/default.aspx?edit=QueryFacets", fields("ToolPart0_licensekey", "not a license key", "ToolPaneAction", "Apply"));
+            string refused = this.site.PostBack("/default.aspx?edit=QueryFacets", "ToolPart0_licensekey", "not a license key", "ToolPaneAction", "Apply");
 
             Assert.Contains("You have entered a license key that contains (syntactical) errors.", refused);
             Assert.Contains("Licensetype = \"nok\"", refused);
@@ -118,18 +107,13 @@ namespace SemanticSearchWebparts.Tests
             {
                 Assert.Contains("<td>SemanticSearch_TreeRefiner.webpart</td>", site.Get("/_catalogs/wp/Forms/AllItems.aspx"));
 
-                site.PostBack("/_layouts/15/ManageFeatures.aspx", fields(action));
+                site.PostBack("/_layouts/15/ManageFeatures.aspx", "FeatureAction", action);
 
                 string gallery = site.Get("/_catalogs/wp/Forms/AllItems.aspx");
                 Assert.DoesNotContain("SemanticSearch_TreeRefiner.webpart", gallery);
                 Assert.DoesNotContain("SemanticSearch_QueryFacets.webpart", gallery);
                 Assert.DoesNotContain("SemanticSearchWebparts_QueryTermPicker.webpart", gallery);
             }
-        }
-
-        private static NameValueCollection fields(string action)
-        {
-            return new NameValueCollection { { "FeatureAction", action } };
         }
     }
 }
