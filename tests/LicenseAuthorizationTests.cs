@@ -10,18 +10,18 @@ namespace SemanticSearchWebparts.Tests
 {
     public class LicenseAuthorizationTests
     {
-        private const string SITE = "a4c9a205-1164-49e9-aa2b-3f5689aed856";
+        internal const string SITE = "a4c9a205-1164-49e9-aa2b-3f5689aed856";
 
         // The test's own key pair: only its public part is handed to ValidateLicense.
         private static readonly DSACryptoServiceProvider testKey = new DSACryptoServiceProvider(1024);
 
-        private static LicenseAuthorization.LicenseTerms terms(string version, string site, int users)
+        internal static LicenseAuthorization.LicenseTerms terms(string version, string site, int users)
         {
             return new LicenseAuthorization.LicenseTerms { ProductName = "Semantic Search Webparts", ProductVersion = version, SiteCollectionGUID = site, UserNumber = users };
         }
 
         // A license key as License.Load reads it: the signed terms, XML-serialized.
-        private static string licenseKey(LicenseAuthorization.LicenseTerms licensed, bool changeSignature)
+        internal static string licenseKey(LicenseAuthorization.LicenseTerms licensed, bool changeSignature)
         {
             byte[] data;
             using (MemoryStream stream = new MemoryStream())

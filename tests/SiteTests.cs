@@ -87,12 +87,19 @@ namespace SemanticSearchWebparts.Tests
         }
 
         [Fact]
-        public void QueryFacetsSettingsRefuseAKeyThatIsNoLicense()
+        public void QueryFacetsSettingsRefuseAKeyThatIsNoLicenseOrNotSignedByTheProduct()
         {
             string refused = this.site.PostBack("/default.aspx?edit=QueryFacets", "ToolPart0_licensekey", "not a license key", "ToolPaneAction", "Apply");
 
             Assert.Contains("You have entered a license key that contains (syntactical) errors.", refused);
             Assert.Contains("Licensetype = \"nok\"", refused);
+
+            string key = LicenseAuthorizationTests.licenseKey(LicenseAuthorizationTests.terms("2.1.4", LicenseAuthorizationTests.SITE, 10), false);
+            string invalid = this.site.PostBack("/default.aspx?edit=QueryFacets", "ToolPart0_licensekey", key, "ToolPaneAction", "Apply");
+
+            Assert.Contains("Your license key is invalid.", invalid);
+            Assert.Contains("Original Error: The signature of the license is invalid.", invalid);
+            Assert.Contains("Licensetype = \"nok\"", invalid);
         }
     }
 
