@@ -34,10 +34,25 @@ namespace Microsoft.SharePoint
             get { return HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority); }
         }
 
-        public SPWeb RootWeb { get; internal set; }
+        private SPWeb rootWeb;
+
+        // A disposed site is closed: its webs are no longer reached through it.
+        public SPWeb RootWeb
+        {
+            get
+            {
+                if (this.rootWeb == null)
+                {
+                    throw new ObjectDisposedException("SPSite");
+                }
+                return this.rootWeb;
+            }
+            internal set { this.rootWeb = value; }
+        }
 
         public void Dispose()
         {
+            this.rootWeb = null;
         }
     }
 

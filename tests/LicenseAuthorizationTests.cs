@@ -63,6 +63,14 @@ namespace SemanticSearchWebparts.Tests
         }
 
         [Fact]
+        public void SerializerSavesTheWrittenXmlAndNothingAfterIt()
+        {
+            License license = new License { LicenseTerms = Convert.ToBase64String(new byte[1024]), Signature = "" };
+
+            Assert.EndsWith("</License>", Serializer.Save(license, System.Text.Encoding.UTF8), StringComparison.Ordinal);
+        }
+
+        [Fact]
         public void AKeyThatIsNotXmlFailsWithoutASecurityException()
         {
             Exception ex = Record.Exception(() => LicenseAuthorization.ValidateLicense(License.Load("not a license key"), testKey.ToXmlString(false), terms("2.1.4", SITE, 3)));

@@ -30,7 +30,7 @@ namespace SemanticSearchWebparts.Tests
             Assert.Matches("id=\"treerefiner-tree-container-for-RefinableString06\"[^>]*><div class=\"treerefiner-tree-container-parameters\"\\s+ManagedProperty = \"RefinableString06\"\\s+SelectionType = \"MULTI\"\\s+SortBy = \"NAME\"\\s+SortOrder = \"ASC\"\\s+MaxNumberRefinementOption = \"15\"", page);
             Assert.Matches("id=\"treerefiner-tree-container-for-FileType\"[^>]*><div class=\"treerefiner-tree-container-parameters\"\\s+ManagedProperty = \"FileType\"\\s+SelectionType = \"SINGLE\"\\s+SortBy = \"COUNT\"\\s+SortOrder = \"DESC\"\\s+MaxNumberRefinementOption = \"21\"", page);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(page, "class=\"treerefiner-tree-container\"").Count);
-            Assert.Contains("<script src=\"/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefiner_restapi.js\" type=\"text/javascript\"></script>", page);
+            Assert.Contains("<script src=\"/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefiner_restapi.js\" type=\"text/javascript\"></script>", page);
             Assert.Contains("/_layouts/15/SemanticSearch/Css/treerefiner_restapi.css\" rel=\"stylesheet\"", page);
             Assert.Contains("sems_parent_terms : \"Parent terms\"", page);
         }
@@ -61,7 +61,7 @@ namespace SemanticSearchWebparts.Tests
 
             Assert.Contains("<div class=\"termpicker-container\" id=\"termpicker-container-for-QueryTermPicker\">", page);
             Assert.Contains("<div class=\"termpicker-tree-container-displayname-link-label ms-displayInlineBlock\">", page);
-            Assert.Contains("/_layouts/15/SemanticSearch/Scripts/query_term_picker/querytermpicker_controller.js", page);
+            Assert.Contains("<script src=\"/_layouts/15/SemanticSearch/Scripts/query_term_picker/querytermpicker_controller.js\"", page);
         }
 
         [Fact]
@@ -84,6 +84,8 @@ namespace SemanticSearchWebparts.Tests
             Assert.Contains("<div id=\"queryfacets-container\" >", page);
             Assert.Matches("WebpartID = \"QueryFacets\"\\s+Licensekey = \"\"[^>]*Licensetype = \"evaluation\"", page);
             Assert.Contains("/_layouts/15/SemanticSearch/Css/queryfacets_webpart.css", page);
+            Assert.Contains("<script src=\"/_layouts/15/SemanticSearch/Scripts/queryfacets/queryfacets_webpart.js\"", page);
+            Assert.Contains("<div class=\"queryfacets-throbber\" style=\"display:block;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/>", page);
         }
 
         [Fact]

@@ -312,21 +312,21 @@ namespace SemanticSearch.TreeRefiner
                 // Register language script.
                 SemsLanguage.addLanguageConstants(this.Page);
                 
-                Page.ClientScript.RegisterClientScriptInclude("jquery211", "/~/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
+                Page.ClientScript.RegisterClientScriptInclude("jquery211", "/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
                 ScriptTools.noConflict(this.Page);
                 ScriptTools.setJQuery(Page, "jquery_treerefiner");
-                Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/~/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
-                Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/~/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
-                Page.ClientScript.RegisterClientScriptInclude("jqueryui1121", "/~/_layouts/15/SemanticSearch/Scripts/jquery-ui-1.12.1.js");
-                Page.ClientScript.RegisterClientScriptInclude("fancy223core", "/~/_layouts/15/SemanticSearch/Scripts/fancytree/dist/jquery.fancytree-all-deps.js");
+                Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
+                Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
+                Page.ClientScript.RegisterClientScriptInclude("jqueryui1121", "/_layouts/15/SemanticSearch/Scripts/jquery-ui-1.12.1.js");
+                Page.ClientScript.RegisterClientScriptInclude("fancy223core", "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/jquery.fancytree-all-deps.js");
 
-                Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
-                Page.ClientScript.RegisterClientScriptInclude("termstorage", "/~/_layouts/15/SemanticSearch/Scripts/helper/termstore.js");
-                Page.ClientScript.RegisterClientScriptInclude("browserstore", "/~/_layouts/15/SemanticSearch/Scripts/helper/browserstore.js");
-                Page.ClientScript.RegisterClientScriptInclude("search", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
-                Page.ClientScript.RegisterClientScriptInclude("treerefinerwebpart", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefinerwebpart.js");
-                Page.ClientScript.RegisterClientScriptInclude("treerefiner_restapi", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefiner_restapi.js");
-                Page.ClientScript.RegisterClientScriptInclude("collapsible_element", "/~/_layouts/15/SemanticSearch/Scripts/helper/collapsible_element.js");
+                Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
+                Page.ClientScript.RegisterClientScriptInclude("termstorage", "/_layouts/15/SemanticSearch/Scripts/helper/termstore.js");
+                Page.ClientScript.RegisterClientScriptInclude("browserstore", "/_layouts/15/SemanticSearch/Scripts/helper/browserstore.js");
+                Page.ClientScript.RegisterClientScriptInclude("search", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
+                Page.ClientScript.RegisterClientScriptInclude("treerefinerwebpart", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefinerwebpart.js");
+                Page.ClientScript.RegisterClientScriptInclude("treerefiner_restapi", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/treerefiner_restapi.js");
+                Page.ClientScript.RegisterClientScriptInclude("collapsible_element", "/_layouts/15/SemanticSearch/Scripts/helper/collapsible_element.js");
 
                 ScriptTools.unsetjQuery(Page, "jquery_treerefiner");
 
@@ -503,7 +503,7 @@ namespace SemanticSearch.TreeRefiner
             // <div class="treerefiner-error"><span class="header">Error</span><span class="message"></span></div>
             html += string.Format("<div class=\"treerefiner-error\" style=\"display:none;\"><span class=\"header\">Error</span><span class=\"message\"></span></div>");
 
-            html += string.Format("<div class=\"treerefiner-throbber\" style=\"display:block;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
+            html += string.Format("<div class=\"treerefiner-throbber\" style=\"display:block;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
 
             // <div class="treerefiner-trees-container">
             html += string.Format("<div class=\"treerefiner-trees-container\" style=\"display:none;\">");
@@ -536,7 +536,7 @@ namespace SemanticSearch.TreeRefiner
 
                 treesContent += string.Format("<div class=\"treerefiner-tree-container-displayname ms-ref-refiner\" refinername=\"{0}\"><a href=\"javascript:;\" class=\"treerefiner-tree-container-displayname-link ms-ref-refinername\"><div class=\"treerefiner-tree-container-displayname-link-label ms-displayInlineBlock\">{1}</div><div class=\"ms-ref-uparrow\" style=\"display:none;\"></div><div class=\"ms-ref-downarrow\" style=\"display:none;\"></div></a></div>", SPHttpUtility.HtmlEncode(name), SPHttpUtility.HtmlEncode(refiner_displayname));
                 treesContent += string.Format("<div class=\"treerefiner-tree-container-collapsible\" style=\"display:none;\">");
-                treesContent += string.Format("<div class=\"treerefiner-tree-container-throbber\" style=\"display:block;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
+                treesContent += string.Format("<div class=\"treerefiner-tree-container-throbber\" style=\"display:block;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
                 treesContent += string.Format("<div class=\"treerefiner-tree-container-content\" style=\"display:none;\">");
                 treesContent += string.Format("<div class=\"treerefiner-tree-container-content-filter\" style=\"display:block;\">");
                 treesContent += string.Format("<p>" +
@@ -544,7 +544,7 @@ namespace SemanticSearch.TreeRefiner
                 treesContent += string.Format("<input name=\"treesearch\" class=\"treerefiner-tree-container-content-filter-input\" placeholder=\"Filter...\" autocomplete=\"off\">");
                 treesContent += string.Format("<input type=\"button\" class=\"treerefiner-tree-container-content-filter-submit\" value=\"Submit\">");
                 treesContent += string.Format("<span class=\"treerefiner-tree-container-content-filter-matches\" style=\"display:none;\"></span>");
-                treesContent += string.Format("<span class=\"treerefiner-tree-container-content-filter-throbber\" style=\"display:none;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></span>");
+                treesContent += string.Format("<span class=\"treerefiner-tree-container-content-filter-throbber\" style=\"display:none;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></span>");
 
 
                 treesContent += string.Format("</p>");

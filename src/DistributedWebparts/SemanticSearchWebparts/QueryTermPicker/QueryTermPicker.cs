@@ -277,24 +277,24 @@ namespace SemanticSearchWebparts.QueryTermPicker
                 SemsLanguage.addLanguageConstants(this.Page);
 
                 // scripts we need
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211", "/~/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211", "/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
                 ScriptTools.noConflict(this.Page);
                 ScriptTools.setJQuery(this.Page, "jquery_querytermpicker");
 
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/~/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/~/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("jqueryui1121", "/~/_layouts/15/SemanticSearch/Scripts/jquery-ui-1.12.1.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("fancy223core", "/~/_layouts/15/SemanticSearch/Scripts/fancytree/dist/jquery.fancytree-all.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("termstorage", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/termstore.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("browserstore", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/browserstore.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("search", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jqueryui1121", "/_layouts/15/SemanticSearch/Scripts/jquery-ui-1.12.1.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("fancy223core", "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/jquery.fancytree-all.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("termstorage", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/termstore.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("browserstore", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/browserstore.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("search", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
 
 
-                this.Page.ClientScript.RegisterClientScriptInclude("termpickerwebpart", "/~/_layouts/15/SemanticSearch/Scripts/query_term_picker/termpickerwebpart.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("querytermpicker_controller", "/~/_layouts/15/SemanticSearch/Scripts/query_term_picker/querytermpicker_controller.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("termpickerwebpart", "/_layouts/15/SemanticSearch/Scripts/query_term_picker/termpickerwebpart.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("querytermpicker_controller", "/_layouts/15/SemanticSearch/Scripts/query_term_picker/querytermpicker_controller.js");
 
-                this.Page.ClientScript.RegisterClientScriptInclude("collapsible_element", "/~/_layouts/15/SemanticSearch/Scripts/helper/collapsible_element.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("collapsible_element", "/_layouts/15/SemanticSearch/Scripts/helper/collapsible_element.js");
 
                 ScriptTools.unsetjQuery(this.Page, "jquery_querytermpicker");
 
@@ -414,7 +414,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             html += string.Format("<div class=\"termpicker-license\" style=\"display:none;\"><span class=\"message\"></span></div>");
             html += string.Format("<div class=\"termpicker-error\" style=\"display:none;\"><span class=\"header\">Error</span><span class=\"message\"></span></div>");
 
-            html += string.Format("<div class=\"termpicker-throbber\" style=\"display:block;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
+            html += string.Format("<div class=\"termpicker-throbber\" style=\"display:block;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
 
             html += string.Format("<div class=\"termpicker-trees-container\" style=\"display:none;\">");
 
@@ -426,7 +426,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             html += string.Format("<div class=\"termpicker-tree-container\" id=\"termpicker-tree-container-for-{0}\" style=\"display:block;\">", treeid);
             html += string.Format("<div class=\"termpicker-tree-container-displayname ms-ref-refiner\" refinername=\"{0}\"><a href=\"javascript:;\" class=\"termpicker-tree-container-displayname-link ms-ref-refinername\"><div class=\"termpicker-tree-container-displayname-link-label ms-displayInlineBlock\">{1}</div><div class=\"ms-ref-uparrow\" style=\"display:none;\"></div><div class=\"ms-ref-downarrow\" style=\"display:none;\"></div></a></div>", treeid, displayname);
             html += string.Format("<div class=\"termpicker-tree-container-collapsible\" style=\"display:none;\">");
-            html += string.Format("<div class=\"termpicker-tree-container-throbber\" style=\"display:block;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
+            html += string.Format("<div class=\"termpicker-tree-container-throbber\" style=\"display:block;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></div>");
             html += string.Format("<div class=\"termpicker-tree-container-content\" style=\"display:none;\">");
 
             html += string.Format("<div class=\"termpicker-tree-container-content-filter\" style=\"display:block;\">");
@@ -434,7 +434,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             html += string.Format("<input name=\"treesearch\" class=\"termpicker-tree-container-content-filter-input\" placeholder=\"Filter...\" autocomplete=\"off\">");
             html += string.Format("<input type = \"Button\" class=\"termpicker-tree-container-content-filter-submit\" Value = \"Submit\">");
             html += string.Format("<span class=\"termpicker-tree-container-content-filter-matches\" style=\"display:none;\"></span>");
-            html += string.Format("<span class=\"termpicker-tree-container-content-filter-throbber\" style=\"display:none;\"><img src=\"/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></span>");
+            html += string.Format("<span class=\"termpicker-tree-container-content-filter-throbber\" style=\"display:none;\"><img src=\"/_layouts/15/SemanticSearch/Images/ajax-loader.gif\"/></span>");
             html += string.Format("</p>");
             html += string.Format("</div>");
 

@@ -120,7 +120,7 @@ namespace SemanticSearch.QueryFacets
             renderValue += string.Format(@"<div class=""queryfacets-license"" style=""display:none;""><span class=""message""></span></div>"); // for license messages
             renderValue += string.Format(@"<div class=""queryfacets-error"" style=""display:none;""><span class=""header"">Error</span><span class=""message""></span></div>"); // default error message
             renderValue += string.Format(@"<div class=""queryfacets-norefiners"" style=""display:none;""><span class=""queryfacets-norefiners-label"">{0}</span></div>", "We don't have any refiners to show you."); // default no refiners message
-            renderValue += string.Format(@"<div class=""queryfacets-throbber"" style=""display:block;""><img src=""/~/_layouts/15/SemanticSearch/Images/ajax-loader.gif""/></div>"); // default throbber during initialization
+            renderValue += string.Format(@"<div class=""queryfacets-throbber"" style=""display:block;""><img src=""/_layouts/15/SemanticSearch/Images/ajax-loader.gif""/></div>"); // default throbber during initialization
 
             renderValue += string.Format(@"<div class=""queryfacets-refiners-container"" style=""display:none;"">");
             // placeholder for refiner containers
@@ -138,18 +138,18 @@ namespace SemanticSearch.QueryFacets
 
                 SemsLanguage.addLanguageConstants(this.Page);
 
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211", "/~/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211", "/_layouts/15/SemanticSearch/Scripts/jquery-2.1.1.min.js");
 
                 ScriptTools.noConflict(this.Page);
                 ScriptTools.setJQuery(this.Page, "jquery_queryfacets");
 
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/~/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/~/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("termstorage", "/~/_layouts/15/SemanticSearch/Scripts/helper/termstore.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("browserstore", "/~/_layouts/15/SemanticSearch/Scripts/helper/browserstore.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("search", "/~/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
-                this.Page.ClientScript.RegisterClientScriptInclude("queryfacets_webpart", "/~/_layouts/15/SemanticSearch/Scripts/queryfacets/queryfacets_webpart.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.url", "/_layouts/15/SemanticSearch/Scripts/jquery.url-2.2.1.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("jquery211.json", "/_layouts/15/SemanticSearch/Scripts/jquery.json-2.4.min.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("termstorage", "/_layouts/15/SemanticSearch/Scripts/helper/termstore.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("browserstore", "/_layouts/15/SemanticSearch/Scripts/helper/browserstore.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("license_onpremise", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/license_onpremise.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("search", "/_layouts/15/SemanticSearch/Scripts/treerefiner_restapi/search.js");
+                this.Page.ClientScript.RegisterClientScriptInclude("queryfacets_webpart", "/_layouts/15/SemanticSearch/Scripts/queryfacets/queryfacets_webpart.js");
 
                 ScriptTools.unsetjQuery(this.Page, "jquery_queryfacets");
                 

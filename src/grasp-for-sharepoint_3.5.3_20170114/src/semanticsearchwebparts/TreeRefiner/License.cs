@@ -30,7 +30,7 @@ namespace SemanticSearch.TreeRefiner
             using (MemoryStream ms = new MemoryStream())
             {
                 Save(o, ms);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 

@@ -46,7 +46,7 @@ namespace SemanticSearchWebparts.Features.SemanticSearchWebparts
         {
             // remove webparts from feature scope site when this feature is deactivated or uninstalled
 
-            using (SPSite site = properties.Feature.Parent as SPSite)
+            SPSite site = properties.Feature.Parent as SPSite; // the feature's site belongs to SharePoint: not disposed here
             {
 
                 SPList catalog = site.RootWeb.GetCatalog(SPListTemplateType.WebPartCatalog);
