@@ -91,10 +91,10 @@ namespace SemanticSearchWebparts.QueryTermPicker
             webpart.StaticTree = (this.Page.Request.Form[_staticTree] != null && this.Page.Request.Form[_staticTree].ToLower().Equals("on"));
             webpart.TroubleshootingInfo = (this.Page.Request.Form[_troubleshootingInfo] != null && this.Page.Request.Form[_troubleshootingInfo].ToLower().Equals("on"));
             webpart.showFilter = (this.Page.Request.Form[_showFilter] != null && this.Page.Request.Form[_showFilter].ToLower().Equals("on"));
-            webpart.StorageOption = (this.Page.Request.Form[_storageOption] == null ? "1" : this.Page.Request.Form[_storageOption]);
+            webpart.StorageOption = (this.Page.Request.Form[_storageOption] == null ? QueryTermPicker.DEFAULT_STORAGEOPTION : this.Page.Request.Form[_storageOption]);
             webpart.ExpandTree = (this.Page.Request.Form[_expandTree] != null && this.Page.Request.Form[_expandTree].ToLower().Equals("on"));
             webpart.ExpandOnMouseOver = (this.Page.Request.Form[_expandOnMouseOver] != null && this.Page.Request.Form[_expandOnMouseOver].ToLower().Equals("on"));
-            webpart.MaxLevelExpand = (int.TryParse(this.Page.Request.Form[_maxLevelExpand], out parseOutput) ? parseOutput : 2);
+            webpart.MaxLevelExpand = (int.TryParse(this.Page.Request.Form[_maxLevelExpand], out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_MAXLEVELEXPAND);
             webpart.Multiselect = (this.Page.Request.Form[_multiselect] != null && this.Page.Request.Form[_multiselect].ToLower().Equals("on"));
             webpart.MaxNumberRefinementValues = (this.Page.Request.Form[_maxNumberRefinementValues] == null ? "all" : this.Page.Request.Form[_maxNumberRefinementValues]);
 
@@ -103,12 +103,12 @@ namespace SemanticSearchWebparts.QueryTermPicker
             if (webpart.WidthIsFixed)
             {
                 String temp = webpart.Width;
-                webpart.FixedWidth = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : 200);
+                webpart.FixedWidth = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDWIDTH);
             }
             
             try
             {
-                webpart.MaximumWidth = (int.TryParse(this.Page.Request.Form[_maximumWidth], out parseOutput) ? parseOutput : 500);
+                webpart.MaximumWidth = (int.TryParse(this.Page.Request.Form[_maximumWidth], out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_MAX_WIDTH);
             } catch(Exception) {
                 throw new WebPartPageUserException("You must enter a numeric value into the field Maximum Width (don't use \"px\").");
             }
@@ -116,12 +116,12 @@ namespace SemanticSearchWebparts.QueryTermPicker
             if (webpart.HeightIsFixed)
             {
                 String temp = webpart.Height;
-                webpart.FixedHeight = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : 200);
+                webpart.FixedHeight = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDHEIGHT);
             }
             
             try
             {
-                webpart.MaximumHeight = (int.TryParse(this.Page.Request.Form[_maximumHeight], out parseOutput) ? parseOutput : 500);
+                webpart.MaximumHeight = (int.TryParse(this.Page.Request.Form[_maximumHeight], out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_MAX_HEIGHT);
             }
             catch (Exception)
             {

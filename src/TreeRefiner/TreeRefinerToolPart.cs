@@ -145,14 +145,14 @@ namespace SemanticSearch.TreeRefiner
             webpart.StaticTree = this.Page.Request.Form[this._staticTree] != null && this.Page.Request.Form[this._staticTree].ToLower().Equals("on");
             webpart.TroubleshootingInfo = this.Page.Request.Form[this._troubleshootingInfo] != null && this.Page.Request.Form[this._troubleshootingInfo].ToLower().Equals("on");
             webpart.showFilter = this.Page.Request.Form[this._showFilter] != null && this.Page.Request.Form[this._showFilter].ToLower().Equals("on");
-            webpart.StorageOption = (this.Page.Request.Form[this._storageOption] == null) ? "1" : this.Page.Request.Form[this._storageOption];
+            webpart.StorageOption = (this.Page.Request.Form[this._storageOption] == null) ? TreeRefiner.DEFAULT_STORAGEOPTION : this.Page.Request.Form[this._storageOption];
             webpart.ExpandTree = this.Page.Request.Form[this._expandTree] != null && this.Page.Request.Form[this._expandTree].ToLower().Equals("on");
             webpart.TrimDuplicates = this.Page.Request.Form[this._trimDuplicates] != null && this.Page.Request.Form[this._trimDuplicates].ToLower().Equals("on");
             webpart.EnableQueryRules = this.Page.Request.Form[this._enableQueryRules] != null && this.Page.Request.Form[this._enableQueryRules].ToLower().Equals("on");
             webpart.HideApplyButton = this.Page.Request.Form[this._hideApplyButton] != null && this.Page.Request.Form[this._hideApplyButton].ToLower().Equals("on");
             webpart.Connective = (this.Page.Request.Form[this._connective] == null) ? "or" : this.Page.Request.Form[this._connective];
             webpart.ExpandOnMouseOver = this.Page.Request.Form[this._expandOnMouseOver] != null && this.Page.Request.Form[this._expandOnMouseOver].ToLower().Equals("on");
-            webpart.MaxLevelExpand = (Int32.TryParse(this.Page.Request.Form[_maxLevelExpand], out integer)) ? integer : 2;
+            webpart.MaxLevelExpand = (Int32.TryParse(this.Page.Request.Form[_maxLevelExpand], out integer)) ? integer : TreeRefiner.DEFAULT_MAXLEVELEXPAND;
 
             webpart.HeightIsFixed = webpart.Height.ToString().ToLower().Contains("px");
             webpart.WidthIsFixed = webpart.Width.ToString().ToLower().Contains("px");
@@ -160,12 +160,12 @@ namespace SemanticSearch.TreeRefiner
             if (webpart.WidthIsFixed)
             {
                 string width = webpart.Width;
-                webpart.FixedWidth = (Int32.TryParse(width.Substring(0, width.Length - 2), out integer)) ? integer : 200;
+                webpart.FixedWidth = (Int32.TryParse(width.Substring(0, width.Length - 2), out integer)) ? integer : TreeRefiner.DEFAULT_FIXEDWIDTH;
             }
 
             try
             {
-                webpart.MaximumWidth = (Int32.TryParse(this.Page.Request.Form[_maximumWidth], out integer)) ? integer : 500;
+                webpart.MaximumWidth = (Int32.TryParse(this.Page.Request.Form[_maximumWidth], out integer)) ? integer : TreeRefiner.DEFAULT_MAX_WIDTH;
             }
             catch (Exception)
             {
@@ -175,12 +175,12 @@ namespace SemanticSearch.TreeRefiner
             if (webpart.HeightIsFixed)
             {
                 string height = webpart.Height;
-                webpart.FixedHeight = (Int32.TryParse(height.Substring(0, height.Length - 2), out integer)) ? integer : 200;
+                webpart.FixedHeight = (Int32.TryParse(height.Substring(0, height.Length - 2), out integer)) ? integer : TreeRefiner.DEFAULT_FIXEDHEIGHT;
             }
 
             try
             {
-                webpart.MaximumHeight = (Int32.TryParse(this.Page.Request.Form[_maximumHeight], out integer)) ? integer : 500;
+                webpart.MaximumHeight = (Int32.TryParse(this.Page.Request.Form[_maximumHeight], out integer)) ? integer : TreeRefiner.DEFAULT_MAX_HEIGHT;
             }
             catch (Exception)
             {
