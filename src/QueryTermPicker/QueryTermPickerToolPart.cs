@@ -102,8 +102,8 @@ namespace SemanticSearchWebparts.QueryTermPicker
             webpart.WidthIsFixed = webpart.Width.ToString().ToLower().Contains("px");
             if (webpart.WidthIsFixed)
             {
-                String temp = webpart.Width;
-                webpart.FixedWidth = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDWIDTH);
+                String width = webpart.Width;
+                webpart.FixedWidth = (int.TryParse(width.Substring(0, width.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDWIDTH);
             }
             
             try
@@ -115,8 +115,8 @@ namespace SemanticSearchWebparts.QueryTermPicker
 
             if (webpart.HeightIsFixed)
             {
-                String temp = webpart.Height;
-                webpart.FixedHeight = (int.TryParse(temp.Substring(0, temp.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDHEIGHT);
+                String height = webpart.Height;
+                webpart.FixedHeight = (int.TryParse(height.Substring(0, height.Length - 2), out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_FIXEDHEIGHT);
             }
             
             try
@@ -344,13 +344,13 @@ namespace SemanticSearchWebparts.QueryTermPicker
             if (this.Page.Request.Form[_termSet] != null)
                 termsetValue = this.Page.Request.Form[_termSet];
 
-            TaxonomySession mss = new TaxonomySession(SPContext.Current.Site);
+            TaxonomySession taxonomySession = new TaxonomySession(SPContext.Current.Site);
 
             output.Write("<div class='treerefiner_configuration'>");
             output.Write("<span class='label'>" + termstore_text + "</span><br />");
             output.Write("<select name=\"" + _termStore + "\" id='grasp_treeview_webpart_termstore' onchange='javascript: __doPostBack();' style=\"width: 100%\">");
 
-            if (mss.TermStores.Count == 0)//if no termstores are returned
+            if (taxonomySession.TermStores.Count == 0)//if no termstores are returned
             {
                 output.Write("No termstore available!");
                 return;
@@ -358,7 +358,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             if (termstoreValue == null || termstoreValue.Equals(Guid.Empty.ToString()))
                 output.Write(String.Format("<option value=\"" + Guid.Empty.ToString() + "\">{0}</option>", nochoice_text));
 
-            foreach(TermStore ts in mss.TermStores)
+            foreach(TermStore ts in taxonomySession.TermStores)
             {
                 string selected = (termstoreValue.Equals(ts.Id.ToString())) ? "selected=\"true\"" : "";
                 output.Write("<option name=\"" + SPEncode.HtmlEncode(ts.Name) + "\" value=\"" + SPEncode.HtmlEncode(ts.Id.ToString()) + "\" " + selected + ">" + SPEncode.HtmlEncode(ts.Name) + "</option>");
@@ -373,9 +373,9 @@ namespace SemanticSearchWebparts.QueryTermPicker
             output.Write("<div class='treerefiner_configuration'>");
             output.Write(group_text+"<br /><select name=\"" + _termGroup + "\" id='grasp_treeview_webpart_group' onchange='javascript: __doPostBack();' style=\"width: 100%\">");
 
-            TermStore ts2 = (from x in mss.TermStores where x.Id.ToString().Equals(termstoreValue) select x).FirstOrDefault();
+            TermStore selectedStore = (from x in taxonomySession.TermStores where x.Id.ToString().Equals(termstoreValue) select x).FirstOrDefault();
 
-            if (ts2 == null)
+            if (selectedStore == null)
                 output.Write("<option name=\"" + allSetting_text + "\" value=\"" + Guid.Empty.ToString() + "\">" + nochoice_group_text + "</option>");
             else
             {
@@ -385,7 +385,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
                     output.Write("<option name=\"" + allSetting_text + "\" value=\"" + Guid.Empty.ToString() + "\">" + nochoice_group_text + "</option>");
                 }
 
-                foreach (Group group in ts2.Groups)
+                foreach (Group group in selectedStore.Groups)
                 {
                     string selected = (groupValue.Equals(group.Id.ToString())) ? "selected=\"true\"" : "";
                     output.Write("<option name=\"" + SPEncode.HtmlEncode(group.Name) + "\" value=\"" + SPEncode.HtmlEncode(group.Id.ToString()) + "\" " + selected + ">" + SPEncode.HtmlEncode(group.Name) + "</option>");
@@ -399,9 +399,9 @@ namespace SemanticSearchWebparts.QueryTermPicker
 
             //begin termsets list
             Group selectedGroup = null;
-            if (ts2 != null)
+            if (selectedStore != null)
             {
-                selectedGroup = (from x in ts2.Groups where x.Id.ToString().Equals(groupValue) select x).FirstOrDefault();
+                selectedGroup = (from x in selectedStore.Groups where x.Id.ToString().Equals(groupValue) select x).FirstOrDefault();
             }
 
             output.Write("<div class='treerefiner_configuration'>");

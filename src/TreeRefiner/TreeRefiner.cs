@@ -331,15 +331,15 @@ namespace SemanticSearch.TreeRefiner
                 ScriptTools.unsetjQuery(Page, "jquery_treerefiner");
 
 
-                string u = SPContext.Current.Site.Url;
+                string siteUrl = SPContext.Current.Site.Url;
 
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Css/jquery.qtip.min.css");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/skin-common.less");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/skin-win8/ui.fancytree.css");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.css");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.structure.css");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.theme.css");
-                CssRegistration.Register(u + "/_layouts/15/SemanticSearch/Css/treerefiner_restapi.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Css/jquery.qtip.min.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/skin-common.less");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Scripts/fancytree/dist/skin-win8/ui.fancytree.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.structure.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Css/jquery-ui-1.12.1.theme.css");
+                CssRegistration.Register(siteUrl + "/_layouts/15/SemanticSearch/Css/treerefiner_restapi.css");
             }
         }
 
@@ -347,16 +347,16 @@ namespace SemanticSearch.TreeRefiner
 
         public override ToolPart[] GetToolParts()
         {
-            ToolPart[] old = base.GetToolParts();
-            ToolPart[] arr = new ToolPart[old.Length + 1];
+            ToolPart[] toolparts = base.GetToolParts();
+            ToolPart[] customparts = new ToolPart[toolparts.Length + 1];
 
-            for (int i = 0; i < old.Length; i++)
+            for (int i = 0; i < toolparts.Length; i++)
             {
-                arr[i] = old[i];
+                customparts[i] = toolparts[i];
             }
 
-            arr[old.Length] = new TreeRefinerToolPart();
-            return arr;
+            customparts[toolparts.Length] = new TreeRefinerToolPart();
+            return customparts;
         }
 
         protected override void RenderWebPart(HtmlTextWriter output)

@@ -468,10 +468,10 @@ namespace SemanticSearch.TreeRefiner
                     output.Write("<option name=\"" + txtAll + "\" value=\"" + System.Guid.Empty.ToString() + "\">" + txtNoGroupSelected + "</option>");
                 }
 
-                foreach (Group groupr in selectedStore.Groups)
+                foreach (Group group in selectedStore.Groups)
                 {
-                    string selected = (groupValue.Equals(groupr.Id.ToString())) ? "selected=\"true\"" : "";
-                    output.Write("<option name=\"" + SPEncode.HtmlEncode(groupr.Name) + "\" value=\"" + SPEncode.HtmlEncode(groupr.Id.ToString()) + "\" " + selected + ">" + SPEncode.HtmlEncode(groupr.Name) + "</option>");
+                    string selected = (groupValue.Equals(group.Id.ToString())) ? "selected=\"true\"" : "";
+                    output.Write("<option name=\"" + SPEncode.HtmlEncode(group.Name) + "\" value=\"" + SPEncode.HtmlEncode(group.Id.ToString()) + "\" " + selected + ">" + SPEncode.HtmlEncode(group.Name) + "</option>");
                 }
             }
             output.Write("</select>");
