@@ -27,7 +27,7 @@ namespace SemanticSearch.QueryFacets
         [Category("Miscellaneous")]
         [WebPartStorage(Storage.Shared)]
         [FriendlyName("Termstore")]
-        [global::System.ComponentModel.Description("Termstore")]
+        [Description("Termstore")]
         public string TermStore { get; set; }
 
         private string _licensekey;
@@ -35,7 +35,7 @@ namespace SemanticSearch.QueryFacets
         WebPartStorage(Storage.Shared),
         FriendlyName("Licensekey"),
         Browsable(false),
-        global::System.ComponentModel.Description("License Key")]
+        Description("License Key")]
         public string Licensekey { get; set; }
 
         public QueryFacets()
@@ -240,8 +240,6 @@ namespace SemanticSearch.QueryFacets
         {
             QueryFacets app = (QueryFacets)this.ParentToolPane.SelectedWebPart;
             string licensetext = SPUtility.GetLocalizedString("$Resources:sems_webpart_license_text", "SemanticSearchJSResources", SPContext.Current.Web.Language);
-            string termsettext = SPUtility.GetLocalizedString("$Resources:sems_webpart_all_setting", "SemanticSearchJSResources", SPContext.Current.Web.Language); ;
-            string terminfostext = SPUtility.GetLocalizedString("$Resources:sems_webpart_no_choice", "SemanticSearchJSResources", SPContext.Current.Web.Language); ;
             output.Write("<div class='queryfacets_configuration'>");
 
             output.Write("<span class='label'>" + licensetext + " </span><br />");

@@ -72,7 +72,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
         public override void ApplyChanges()
         {
             
-            QueryTermPicker webpart = ((QueryTermPicker)(this.ParentToolPane.SelectedWebPart));            
+            QueryTermPicker webpart = (QueryTermPicker)this.ParentToolPane.SelectedWebPart;            
             webpart.TermStore = this.Page.Request.Form[_termStore];
             webpart.TermGroup = this.Page.Request.Form[_termGroup];
             webpart.TermSet = this.Page.Request.Form[_termSet];
@@ -98,8 +98,8 @@ namespace SemanticSearchWebparts.QueryTermPicker
             webpart.Multiselect = (this.Page.Request.Form[_multiselect] != null && this.Page.Request.Form[_multiselect].ToLower().Equals("on"));
             webpart.MaxNumberRefinementValues = (this.Page.Request.Form[_maxNumberRefinementValues] == null ? "all" : this.Page.Request.Form[_maxNumberRefinementValues]);
 
-            webpart.HeightIsFixed = webpart.Height.ToString().ToLower().Contains("px");
-            webpart.WidthIsFixed = webpart.Width.ToString().ToLower().Contains("px");
+            webpart.HeightIsFixed = webpart.Height.ToLower().Contains("px");
+            webpart.WidthIsFixed = webpart.Width.ToLower().Contains("px");
             if (webpart.WidthIsFixed)
             {
                 String width = webpart.Width;
@@ -328,8 +328,6 @@ namespace SemanticSearchWebparts.QueryTermPicker
             string nochoice_group_text = SPUtility.GetLocalizedString("$Resources:sems_webpart_no_choice_group", "SemanticSearchJSResources", SPContext.Current.Web.Language);
 
             string nochoice_set_text = SPUtility.GetLocalizedString("$Resources:sems_webpart_no_choice_set", "SemanticSearchJSResources", SPContext.Current.Web.Language);
-
-            SPUtility.GetLocalizedString("$Resources:sems_webpart_no_choice", "SemanticSearchJSResources", SPContext.Current.Web.Language);
 
 
             string termstoreValue = webpart.TermStore;

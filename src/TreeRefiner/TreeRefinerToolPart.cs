@@ -154,8 +154,8 @@ namespace SemanticSearch.TreeRefiner
             webpart.ExpandOnMouseOver = this.Page.Request.Form[this._expandOnMouseOver] != null && this.Page.Request.Form[this._expandOnMouseOver].ToLower().Equals("on");
             webpart.MaxLevelExpand = (Int32.TryParse(this.Page.Request.Form[_maxLevelExpand], out integer)) ? integer : TreeRefiner.DEFAULT_MAXLEVELEXPAND;
 
-            webpart.HeightIsFixed = webpart.Height.ToString().ToLower().Contains("px");
-            webpart.WidthIsFixed = webpart.Width.ToString().ToLower().Contains("px");
+            webpart.HeightIsFixed = webpart.Height.ToLower().Contains("px");
+            webpart.WidthIsFixed = webpart.Width.ToLower().Contains("px");
 
             if (webpart.WidthIsFixed)
             {

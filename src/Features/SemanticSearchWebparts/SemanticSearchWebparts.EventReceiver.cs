@@ -47,27 +47,25 @@ namespace SemanticSearchWebparts.Features.SemanticSearchWebparts
             // remove webparts from feature scope site when this feature is deactivated or uninstalled
 
             SPSite site = properties.Feature.Parent as SPSite; // the feature's site belongs to SharePoint: not disposed here
+
+            SPList catalog = site.RootWeb.GetCatalog(SPListTemplateType.WebPartCatalog);
+
+            for (int i = catalog.ItemCount - 1; i >= 0; i--)
             {
+                string catalogFile = catalog.Items[i].Name;
 
-                SPList catalog = site.RootWeb.GetCatalog(SPListTemplateType.WebPartCatalog);
 
-                for (int i = catalog.ItemCount - 1; i >= 0; i--)
+                if (webPartName + ".webpart" == catalogFile)
                 {
-                    string catalogFile = catalog.Items[i].Name;
-
-
-                    if (webPartName + ".webpart" == catalogFile)
-                    {
-                        catalog.Items[i].Delete();
-                        break;
-
-                    }
-
+                    catalog.Items[i].Delete();
+                    break;
 
                 }
 
 
             }
+
+
 
         }
     }
