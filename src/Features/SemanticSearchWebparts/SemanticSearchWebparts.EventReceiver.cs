@@ -65,8 +65,6 @@ namespace SemanticSearchWebparts.Features.SemanticSearchWebparts
 
             }
 
-
-
         }
     }
 }
