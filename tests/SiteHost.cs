@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace SemanticSearchWebparts.Tests
 {
@@ -15,8 +16,15 @@ namespace SemanticSearchWebparts.Tests
     {
         private Process process;
         private string address;
+        private string copy;
 
         public SiteHost()
+            : this(null)
+        {
+        }
+
+        // Starts the site from a copy of the tests' folder whose farm.xml the given change has made.
+        internal SiteHost(Action<XElement> changeFarm)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -24,6 +32,19 @@ namespace SemanticSearchWebparts.Tests
             free.Stop();
 
             string folder = Path.GetDirectoryName(new Uri(typeof(SiteHost).Assembly.CodeBase).LocalPath);
+            if (changeFarm != null)
+            {
+                this.copy = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(this.copy + file.Substring(folder.Length)));
+                    File.Copy(file, this.copy + file.Substring(folder.Length));
+                }
+                XDocument farm = XDocument.Load(Path.Combine(this.copy, "farm.xml"));
+                changeFarm(farm.Root);
+                farm.Save(Path.Combine(this.copy, "farm.xml"));
+                folder = this.copy;
+            }
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "SharePointStandIn.exe") + "\" " + port);
             start.UseShellExecute = false;
             start.WorkingDirectory = folder;
@@ -86,6 +107,10 @@ namespace SemanticSearchWebparts.Tests
         {
             this.process.Kill();
             this.process.WaitForExit();
+            if (this.copy != null)
+            {
+                Directory.Delete(this.copy, true);
+            }
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Xunit;
 
 namespace SemanticSearchWebparts.Tests
@@ -43,12 +45,16 @@ namespace SemanticSearchWebparts.Tests
             Assert.Contains(">Managed Metadata Service</option>", pane);
             Assert.Contains(">Documents</option>", pane);
             Assert.Contains("your number of users: 3", pane);
+            Assert.Contains("name=\"ToolPart0_expandTree\" id='grasp_treeview_webpart_expandTree' checked=\"true\"", pane);
 
             string refused = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", EMPTY, "ToolPaneAction", "Apply");
             Assert.Contains("<div class=\"ms-ToolPaneError\">You must select a termset</div>", refused);
             Assert.Contains(">Materials</option>", refused);
 
-            string page = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPaneAction", "Apply");
+            string withPx = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPart0_maximumWidth", "500", "ToolPart0_maximumHeight", "400px", "ToolPaneAction", "Apply");
+            Assert.Contains("<div class=\"ms-ToolPaneError\">You must enter a numeric value into the field Maximum Height", withPx);
+
+            string page = this.site.PostBack("/default.aspx?edit=TreeRefiner", "ToolPart0_termStore", STORE, "ToolPart0_group", PRODUCTS, "ToolPart0_termSet", MATERIALS, "ToolPart0_resultSource", DOCUMENTS, "ToolPart0_maximumWidth", "500", "ToolPart0_maximumHeight", "400", "ToolPaneAction", "Apply");
             Assert.DoesNotContain("ms-ToolPaneError", page);
             Assert.Matches("TermStore = \"" + STORE + "\"\\s+TermGroup = \"" + PRODUCTS + "\"\\s+TermSet = \"" + MATERIALS + "\"\\s+ResultSource = \"" + DOCUMENTS + "\"", page);
             Assert.Contains("FixedHeight = \"400\"", page);
@@ -67,13 +73,21 @@ namespace SemanticSearchWebparts.Tests
         [Fact]
         public void QueryTermPickerSettingsApply()
         {
-            string applied = this.site.PostBack("/default.aspx?edit=QueryTermPicker", "ToolPart0_termStore", STORE, "ToolPart0_group", ORGANISATION, "ToolPart0_termSet", DEPARTMENTS, "ToolPart0_treeName", "Departments", "ToolPaneAction", "Apply");
+            string pane = this.site.Get("/default.aspx?edit=QueryTermPicker");
+            Assert.Equal(Regex.Matches(pane, "<div").Count, Regex.Matches(pane, "</div>").Count);
+            Assert.Contains("name=\"ToolPart0_expandTree\" id='grasp_treeview_webpart_expandTree' checked=\"true\"", pane);
+
+            string withPx = this.site.PostBack("/default.aspx?edit=QueryTermPicker", "ToolPart0_termStore", STORE, "ToolPart0_group", ORGANISATION, "ToolPart0_termSet", DEPARTMENTS, "ToolPart0_maximumWidth", "300px", "ToolPart0_maximumHeight", "500", "ToolPaneAction", "Apply");
+            Assert.Contains("<div class=\"ms-ToolPaneError\">You must enter a numeric value into the field Maximum Width", withPx);
+
+            string applied = this.site.PostBack("/default.aspx?edit=QueryTermPicker", "ToolPart0_termStore", STORE, "ToolPart0_group", ORGANISATION, "ToolPart0_termSet", DEPARTMENTS, "ToolPart0_treeName", "Departments", "ToolPart0_maximumWidth", "300", "ToolPart0_maximumHeight", "500", "ToolPaneAction", "Apply");
 
             Assert.DoesNotContain("ms-ToolPaneError", applied);
             Assert.Contains("id='grasp_treerefiner_licensekey' style='width: 100%'", applied);
             string page = this.site.Get("/default.aspx");
             Assert.Matches("TermGroup = \"" + ORGANISATION + "\"\\s+TermSet = \"" + DEPARTMENTS + "\"\\s+WebpartID = \"QueryTermPicker\"", page);
             Assert.Contains("ms-displayInlineBlock\">Departments</div>", page);
+            Assert.Contains("MaximumWidth = \"300\"", page);
         }
 
         [Fact]
@@ -102,6 +116,24 @@ namespace SemanticSearchWebparts.Tests
             Assert.Contains("Your license key is invalid.", invalid);
             Assert.Contains("Original Error: The signature of the license is invalid.", invalid);
             Assert.Contains("Licensetype = \"nok\"", invalid);
+        }
+    }
+
+    public class FarmWithoutTermStoresTests
+    {
+        [Fact]
+        public void SettingsCloseTheTermStoreListAndGoOn()
+        {
+            using (SiteHost site = new SiteHost(farm => farm.Elements("TermStore").Remove()))
+            {
+                foreach (string webPart in new string[] { "TreeRefiner", "QueryTermPicker" })
+                {
+                    string pane = site.Get("/default.aspx?edit=" + webPart);
+                    Assert.Contains("</select>No termstore available!</div>", pane);
+                    Assert.Equal(Regex.Matches(pane, "<select").Count, Regex.Matches(pane, "</select>").Count);
+                    Assert.Contains("id='grasp_treerefiner_licensekey'", pane);
+                }
+            }
         }
     }
 

@@ -108,7 +108,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             
             try
             {
-                webpart.MaximumWidth = (int.TryParse(this.Page.Request.Form[_maximumWidth], out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_MAX_WIDTH);
+                webpart.MaximumWidth = int.Parse(this.Page.Request.Form[_maximumWidth]);
             } catch(Exception) {
                 throw new WebPartPageUserException("You must enter a numeric value into the field Maximum Width (don't use \"px\").");
             }
@@ -121,7 +121,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             
             try
             {
-                webpart.MaximumHeight = (int.TryParse(this.Page.Request.Form[_maximumHeight], out parseOutput) ? parseOutput : QueryTermPicker.DEFAULT_MAX_HEIGHT);
+                webpart.MaximumHeight = int.Parse(this.Page.Request.Form[_maximumHeight]);
             }
             catch (Exception)
             {
@@ -223,6 +223,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
             output.Write("</select>");
             output.Write("</div>");
 
+            output.Write("<div class='treerefiner_configuration'>");
             output.Write("<span class='label'>"+maxNumberRefinementValues_text+"</span><br />");
             output.Write("<select name=\"" + _maxNumberRefinementValues + "\" id='grasp_treeview_webpart_maxNumberRefinementValues' style=\"width: 100%\">");
 
@@ -243,6 +244,16 @@ namespace SemanticSearchWebparts.QueryTermPicker
             output.Write("</select>");
             output.Write("</div>");
 
+
+            output.Write("<div class='treerefiner_configuration'>");
+
+            output.Write("<table><tr><td class='label'>");
+
+            string expandTree = (webpart.ExpandTree ? "checked=\"true\"" : "");
+            output.Write("<span class='label'>"+expandtree_text+" </span>");
+            output.Write("</td><td class='value'>");
+            output.Write("<input type='checkbox' name=\"" + _expandTree + "\" id='grasp_treeview_webpart_expandTree' " + expandTree + " />");
+            output.Write("</td></tr></table></div>");
 
             output.Write("<div class='treerefiner_configuration'>");
 
@@ -350,7 +361,7 @@ namespace SemanticSearchWebparts.QueryTermPicker
 
             if (taxonomySession.TermStores.Count == 0)//if no termstores are returned
             {
-                output.Write("No termstore available!");
+                output.Write("</select>No termstore available!</div>");
                 return;
             }
             if (termstoreValue == null || termstoreValue.Equals(Guid.Empty.ToString()))

@@ -165,7 +165,7 @@ namespace SemanticSearch.TreeRefiner
 
             try
             {
-                webpart.MaximumWidth = (Int32.TryParse(this.Page.Request.Form[_maximumWidth], out integer)) ? integer : TreeRefiner.DEFAULT_MAX_WIDTH;
+                webpart.MaximumWidth = Int32.Parse(this.Page.Request.Form[_maximumWidth]);
             }
             catch (Exception)
             {
@@ -180,7 +180,7 @@ namespace SemanticSearch.TreeRefiner
 
             try
             {
-                webpart.MaximumHeight = (Int32.TryParse(this.Page.Request.Form[_maximumHeight], out integer)) ? integer : TreeRefiner.DEFAULT_MAX_HEIGHT;
+                webpart.MaximumHeight = Int32.Parse(this.Page.Request.Form[_maximumHeight]);
             }
             catch (Exception)
             {
@@ -245,6 +245,14 @@ namespace SemanticSearch.TreeRefiner
             string txtShowFilter = SPUtility.GetLocalizedString("$Resources:sems_webpart_showFilter", "SemanticSearchJSResources", SPContext.Current.Web.Language);
             string txtHideApplyButton = SPUtility.GetLocalizedString("$Resources:sems_webpart_hideApplyButton", "SemanticSearchJSResources", SPContext.Current.Web.Language);
             string txtConnective = SPUtility.GetLocalizedString("$Resources:sems_webpart_connective", "SemanticSearchJSResources", SPContext.Current.Web.Language);
+
+            output.Write("<div class='treerefiner_configuration'>");
+            output.Write("<table><tr><td class='label'>");
+            output.Write("<span class='label'>" + txtExpandTree + " </span>");
+            string checkboxExpandTree = (webpart.ExpandTree) ? "checked=\"true\"" : "";
+            output.Write("</td><td class='value'>");
+            output.Write("<input type='checkbox' name=\"" + this._expandTree + "\" id='grasp_treeview_webpart_expandTree' " + checkboxExpandTree + " />");
+            output.Write("</td></tr></table></div>");
 
             output.Write("<div class='treerefiner_configuration'>");
             output.Write("<table><tr><td class='label'>");
@@ -426,7 +434,7 @@ namespace SemanticSearch.TreeRefiner
             output.Write("<select name=\"" + this._termStore + "\" id='grasp_treeview_webpart_termstore' onchange='javascript: __doPostBack();' style=\"width: 100%\">");
             if (taxonomySession.TermStores.Count == 0)
             {
-                output.Write("No termstore available!");
+                output.Write("</select>No termstore available!</div>");
                 return;
             }
             else
