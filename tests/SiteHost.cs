@@ -37,12 +37,14 @@ namespace SemanticSearchWebparts.Tests
                 this.copy = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                 foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(this.copy + file.Substring(folder.Length)));
-                    File.Copy(file, this.copy + file.Substring(folder.Length));
+                    string target = this.copy + file.Substring(folder.Length);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
                 }
-                XDocument farm = XDocument.Load(Path.Combine(this.copy, "farm.xml"));
+                string farmFile = Path.Combine(this.copy, "farm.xml");
+                XDocument farm = XDocument.Load(farmFile);
                 changeFarm(farm.Root);
-                farm.Save(Path.Combine(this.copy, "farm.xml"));
+                farm.Save(farmFile);
                 folder = this.copy;
             }
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "SharePointStandIn.exe") + "\" " + port);
